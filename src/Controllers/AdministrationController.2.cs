@@ -211,7 +211,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
                         MinUserExcessCountToCreateGroup = 3,
                         MinUserCountInGroup = 4,
                         MucigGreaterThanMuectcgStrategy = MucigGreaterThanMuectcgStrategy.CreateNewGroupIgnoreMucig,
-                        RankGroupRules = new List<RankGroupRule> { RankGroupRule.RankAllSame, RankGroupRule.TotalDescGroupPointsAsc, RankGroupRule.Opponent, RankGroupRule.SubRankAllSame, RankGroupRule.SubTotalDescGroupPointsAsc, RankGroupRule.SubOpponent, RankGroupRule.PreviousGpsDesc },
+                        RankGroupRules = new List<RankGroupRule> { RankGroupRule.MorePoints, RankGroupRule.BetterWonLostGamesRatio, RankGroupRule.MutualMatches, RankGroupRule.MorePointsMinitable, RankGroupRule.BetterWonLostGamesRatioMinitable, RankGroupRule.MoreWonGames, RankGroupRule.PreviousRankLeagueRound },
                         WildCardDefendingRules = new List<List<WildCardDefendingRule>> { 
                             new List<WildCardDefendingRule> {
                                 new WildCardDefendingRule {

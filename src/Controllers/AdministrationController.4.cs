@@ -140,13 +140,13 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
                             EventLogger.LogEnrolledEdit(WebSecurity.CurrentUserId, en, surname, name);
                         }
 
-                        return RedirectToAction("ManageEnrolleds", "Administration", new { EnrollmentID = en.Enrollment.ID });
+                        return RedirectToAction("ManageEnrolleds", "Administration", new { id = en.Enrollment.ID });
                     }
                 }
                 else
                 {
                     // No change in the name.
-                    return RedirectToAction("ManageEnrolleds", "Administration", new { EnrollmentID = en.Enrollment.ID });
+                    return RedirectToAction("ManageEnrolleds", "Administration", new { id = en.Enrollment.ID });
                 }
             }
 
@@ -183,7 +183,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
             EventLogger.LogEnrolledDelete(WebSecurity.CurrentUserId, eCopy);
 
-            return RedirectToAction("ManageEnrolleds", "Administration", new { EnrollmentID = eCopy.Enrollment.ID});
+            return RedirectToAction("ManageEnrolleds", "Administration", new { id = eCopy.Enrollment.ID});
         }
 
         public ActionResult EnrolledConfirm(int id)
@@ -207,7 +207,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
                 EventLogger.LogEnrolledConfirm(WebSecurity.CurrentUserId, enrolled);
             }
 
-            return RedirectToAction("ManageEnrolleds", "Administration", new { EnrollmentID = enrolled.Enrollment.ID });
+            return RedirectToAction("ManageEnrolleds", "Administration", new { id = enrolled.Enrollment.ID });
         }
 
         public ActionResult EnrolledConfirmAllUnconfirmed(int id)
@@ -233,7 +233,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
                 EventLogger.LogEnrolledConfirm(WebSecurity.CurrentUserId, enrolleds);
             }
 
-            return RedirectToAction("ManageEnrolleds", "Administration", new { EnrollmentID = en.ID });
+            return RedirectToAction("ManageEnrolleds", "Administration", new { id = en.ID });
         }
 
         public ActionResult EditRankRules(int id)

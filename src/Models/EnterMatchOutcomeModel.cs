@@ -17,6 +17,12 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
         public int GroupID { get; set; }
     }
 
+    public class EnterMatchOutcomeAdminModel : EnterMatchOutcomeModel
+    {
+        /// <summary>Save as the player would (unconfirmed match), not as a confirmed match.</summary>
+        public bool AsUser { get; set; }
+    }
+
     public class IDValuePair
     {
         public int ID { get; set; }

@@ -1113,7 +1113,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                     groupCount++;
                     newGroupsSizes.Add(remainingPlayers);
                 }
-                else if (lrdSettings.MucigGreaterThanMuectcgStrategy == MucigGreaterThanMuectcgStrategy.CancelDistribution)
+                else if (lrdSettings.MucigGreaterThanMuectcgStrategy == MucigGreaterThanMuectcgStrategy.DontCreateNewGroup)
                 {
                     lastGroupIssue = true;
                 }
@@ -1375,7 +1375,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                     groupCount++;
                     newGroupsSizes.Add(remainingPlayers);
                 }
-                else if (lrdSettings.MucigGreaterThanMuectcgStrategy == MucigGreaterThanMuectcgStrategy.CancelDistribution)
+                else if (lrdSettings.MucigGreaterThanMuectcgStrategy == MucigGreaterThanMuectcgStrategy.DontCreateNewGroup)
                 {
                     lastGroupIssue = true;
                 }
