@@ -1122,7 +1122,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                     canMove = Math.Min(lrdSettings.DivideAmongLastGroupCount, groupCount) * (lrdSettings.StdGroupSize - lrdSettings.MinUserCountInGroup);
                     if (lrdSettings.MucigGreaterThanMuectcgStrategy == MucigGreaterThanMuectcgStrategy.CreateNewGroupFillOnlyIfPossible)
                     {
-                        if (canMove >= (remainingPlayers - stdGroupSize))
+                        if (canMove >= (lrdSettings.MinUserCountInGroup - remainingPlayers))
                         {
                             createLastGroup = true;
                         }
@@ -1384,7 +1384,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                     canMove = Math.Min(lrdSettings.DivideAmongLastGroupCount, groupCount) * (lrdSettings.StdGroupSize - lrdSettings.MinUserCountInGroup);
                     if (lrdSettings.MucigGreaterThanMuectcgStrategy == MucigGreaterThanMuectcgStrategy.CreateNewGroupFillOnlyIfPossible)
                     {
-                        if (canMove >= (remainingPlayers - stdGroupSize))
+                        if (canMove >= (lrdSettings.MinUserCountInGroup - remainingPlayers))
                         {
                             createLastGroup = true;
                         }

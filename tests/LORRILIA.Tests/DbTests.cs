@@ -22,7 +22,7 @@ public class DbCollection { }
 /// </summary>
 public abstract class DbTests
 {
-	static readonly string root = Path.Combine(Path.GetTempPath(), "lorrilia-tests");
+	static readonly string root = Path.Combine(Path.GetTempPath(), "lorrilia-tests-" + Guid.NewGuid().ToString("N"));
 	/// <summary>Mails received by the test SMTP listener: recipients, then the message.</summary>
 	protected static readonly List<string[]> Mails = new List<string[]>();
 	protected readonly StandardDbContext Db;
@@ -35,8 +35,7 @@ public abstract class DbTests
 
 	static DbTests()
 	{
-		if (Directory.Exists(root))
-			Directory.Delete(root, true);
+		AppDomain.CurrentDomain.DomainUnload += (sender, e) => Directory.Delete(root, true);
 		// Mono's System.Web outside a host: the application is "/" in the base directory, and once HttpRuntime starts, all configuration
 		// is read from "<calling assembly>.config" there (xunit's domain has no entry assembly), i.e. System.Web.dll.config.
 		AppDomain.CurrentDomain.SetData(".appVPath", "/");

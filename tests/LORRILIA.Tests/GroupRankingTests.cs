@@ -37,17 +37,25 @@ public class GroupRankingTests : DbTests
 	}
 
 	[Fact]
-	public void MutualMatchesPutTheWinnerOfTiedPlayersFirst()
+	public void MutualMatchesPutTheWinnerOfTiedPlayersFirstButTieACircleWithAnUnplayedMatch()
 	{
-		LeagueGroup g = Group(Round(1), 1, 0, 1, 2, 3, 4);
+		LeagueRound round = Round(1);
+		LeagueGroup g = Group(round, 1, 0, 1, 2, 3, 4);
 		Played(g, 2, 1, W20);
 		Played(g, 1, 3, W20);
 		Played(g, 1, 4, W20);
 		Played(g, 2, 4, W20);
 		Played(g, 3, 2, W20);
 		Played(g, 4, 3, W20);
+		LeagueGroup circle = Group(round, 2, 0, 5, 6, 7, 8);
+		Played(circle, 5, 7, W20);
+		Played(circle, 7, 6, W20);
+		Played(circle, 8, 5, W20);
+		Played(circle, 6, 8, W20);
+		Played(circle, 8, 7, W20);
 
 		Assert.Equal("2,1,4,3", Ranking(g, "0,2"));
+		Assert.Equal("8,5,6,7", Ranking(circle, "0,2"));
 	}
 
 	[Theory]

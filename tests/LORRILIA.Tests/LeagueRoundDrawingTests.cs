@@ -32,7 +32,7 @@ public class LeagueRoundDrawingTests : DbTests
 		Add(new UserEnteringLeagueRound { LeagueRound = round, User = U[player], ToGroup = toGroup, IsWildCard = wildCard });
 	}
 
-	/// <summary>Round 1 with groups 1-4 and 5-8.</summary>
+	/// <summary>Groups 1-4 and 5-8 of the round.</summary>
 	LeagueGroup[] TwoGroupsOfFour(LeagueRound round)
 	{
 		return new[] { Group(round, 1, 0, 1, 2, 3, 4), Group(round, 2, 0, 5, 6, 7, 8) };
@@ -47,12 +47,13 @@ public class LeagueRoundDrawingTests : DbTests
 	[InlineData(10, 5, 0, 0, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 0, "5,5")]
 	[InlineData(3, 5, 0, 0, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 0, "3")]
 	[InlineData(11, 5, 0, 0, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 0, "5,6")]
-	[InlineData(12, 5, 3, 3, MucigGreaterThanMuectcgStrategy.CreateNewGroupIgnoreMucig, 0, "5,7")]
-	[InlineData(12, 5, 3, 3, MucigGreaterThanMuectcgStrategy.CreateNewGroupIgnoreMucig, 2, "6,6")]
+	[InlineData(12, 5, 3, 3, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 0, "5,7")]
+	[InlineData(12, 5, 3, 3, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 2, "6,6")]
 	[InlineData(13, 5, 3, 3, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 0, "5,5,3")]
 	[InlineData(13, 5, 4, 3, MucigGreaterThanMuectcgStrategy.CreateNewGroupIgnoreMucig, 0, "5,5,3")]
 	[InlineData(13, 5, 4, 3, MucigGreaterThanMuectcgStrategy.DontCreateNewGroup, 1, "5,8")]
 	[InlineData(13, 5, 4, 3, MucigGreaterThanMuectcgStrategy.CreateNewGroupFillOnlyIfPossible, 1, "5,4,4")]
+	[InlineData(14, 6, 5, 2, MucigGreaterThanMuectcgStrategy.CreateNewGroupFillOnlyIfPossible, 1, "6,8")]
 	[InlineData(14, 6, 5, 2, MucigGreaterThanMuectcgStrategy.CreateNewGroupFillAsManyAsYouCan, 2, "5,5,4")]
 	[InlineData(14, 6, 5, 2, MucigGreaterThanMuectcgStrategy.CreateNewGroupFillAsManyAsYouCan, 0, "6,6,2")]
 	public void DrawFirstRoundSizesGroupsBySettings(int players, int std, int minUserCount, int minExcessToCreate,
@@ -120,7 +121,8 @@ public class LeagueRoundDrawingTests : DbTests
 		LeagueRoundDrawingSettings settings = Settings(4, 1);
 		settings.WildCardDefendingRules = new List<List<WildCardDefendingRule>>
 		{
-			new List<WildCardDefendingRule> { new WildCardDefendingRule { Type = WildCardDefendingRuleType.WonMatchesMinCount, Value = 1 } }
+			new List<WildCardDefendingRule> { new WildCardDefendingRule { Type = WildCardDefendingRuleType.WonMatchesMinPercent, Value = 100 } },
+			new List<WildCardDefendingRule> { new WildCardDefendingRule { Type = WildCardDefendingRuleType.GroupRankMin, Value = 1 } }
 		};
 
 		Drawer().DrawNewRound(old, next, settings);
@@ -141,6 +143,26 @@ public class LeagueRoundDrawingTests : DbTests
 
 		Assert.Equal("2,3,5,6,10|4,7,8,9", Drawing(next));
 		Assert.Equal(new[] { 10 }, Fresh().WildCards.ToList().Select(w => Player(w.UserInGroup.User)));
+	}
+
+	// Groups 1-3, 4-6, 7-9: 4 and 7 advance, 3 and 6 fall; with 1 leaving the first group takes one from the second, the second one from the third.
+	[Theory]
+	[InlineData(AdvancementPriority.Staying, "2,4,5|3,7,8|6,9")]
+	[InlineData(AdvancementPriority.Advancing, "2,4,7|3,5,6|8,9")]
+	[InlineData(AdvancementPriority.Falling, "2,3,4|5,6,7|8,9")]
+	public void DrawNewRoundFillsAGroupFromTheNextByAdvancementPriority(AdvancementPriority first, string drawing)
+	{
+		LeagueRound old = Round(1), next = Round(2, false);
+		Group(old, 1, 0, 1, 2, 3);
+		Group(old, 2, 0, 4, 5, 6);
+		Group(old, 3, 0, 7, 8, 9);
+		Add(new UserLeavingLeagueRound { LeagueRound = next, User = U[1] });
+		LeagueRoundDrawingSettings settings = Settings(3, 1);
+		settings.SendUpAdvancementPrioritySetting = new AdvancementPrioritySetting { First = first };
+
+		Drawer().DrawNewRound(old, next, settings);
+
+		Assert.Equal(drawing, Drawing(next));
 	}
 
 	[Theory]
