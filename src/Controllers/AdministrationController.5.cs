@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
+using System.Web.Security;
 using CyteTor.VALROVAN.LORRILIA.Filters;
 using CyteTor.VALROVAN.LORRILIA.Models;
 
@@ -201,7 +202,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
             List<int> inGroups = dbContext.UsersInGroups.Where(u => u.Group.LeagueRound.ID == lr.ID).Select(u => u.User.ID).ToList();
             var users = new List<SelectListItem>();
-            foreach (User u in dbContext.Users.Where(u => !inGroups.Contains(u.ID)).OrderBy(u => u.Surname).ThenBy(u => u.Name).ToList())
+            foreach (User u in dbContext.Users.Where(u => !inGroups.Contains(u.ID)).OrderBy(u => u.Surname).ThenBy(u => u.Name).ToList().Where(u => !Roles.IsUserInRole(u.Login, "Administrator")))
             {
                 users.Add(new SelectListItem() {
                     Text = u.Surname + " " + u.Name,
