@@ -13,6 +13,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
     public partial class AdministrationController : Controller
     {
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RevertDrawing(RevertDrawingModel model)
         {
             // Retrieve the latest league round connected to the specified league season
@@ -145,6 +146,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         // This function establishes default LRD Settings depending on a league season's position in its league
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult AddDefaultLRDSettings(int id, int ret = 0)
         {
             // Finding the league season asssociated with the id

@@ -142,6 +142,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         // POST: /Administration/EnrolledAddPlayer/5
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnrolledAddPlayer(AddEnrolledPlayerModel model)
         {
             Enrollment en = dbContext.Enrollments.Find(model.EnrollmentID);
@@ -268,6 +269,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         // POST: /Administration/EnrolledAddAnonymous/5
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnrolledAddAnonymous(AddEnrolledAnonymousModel model)
         {
             Enrollment en = dbContext.Enrollments.Find(model.EnrollmentID);

@@ -66,6 +66,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnrolledEditAnonymous(AddEnrolledAnonymousModel model)
         {
             var en = dbContext.Enrolleds.Find(model.EnrollmentID);
@@ -156,6 +157,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnrolledDelete(int id)
         {
             var enrolled = dbContext.Enrolleds.Find(id);
@@ -186,6 +189,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             return RedirectToAction("ManageEnrolleds", "Administration", new { id = eCopy.Enrollment.ID});
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnrolledConfirm(int id)
         {
             var enrolled = dbContext.Enrolleds.Find(id);
@@ -210,6 +215,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             return RedirectToAction("ManageEnrolleds", "Administration", new { id = enrolled.Enrollment.ID });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnrolledConfirmAllUnconfirmed(int id)
         {
             var en = dbContext.Enrollments.Find(id);
@@ -306,6 +313,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
         [MultipleButton(Name = "action", Argument = "EditRankRules")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditRankRules(EditRankRulesModel model)
         {
             LeagueSeason ls = dbContext.LeagueSeasons.Find(model.LeagueSeasonID);
@@ -354,6 +362,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
         [MultipleButton(Name = "action", Argument = "EditRankRulesInsertRpl")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditRankRulesInsertRpl(EditRankRulesModel model)
         {
             if (model.RankPointsForLeagueRules == null || model.RankPointsForLeagueRules.Count == 0)
@@ -401,6 +410,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
         [MultipleButton(Name = "action", Argument = "EditRankRulesInsertRpt")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditRankRulesInsertRpt(EditRankRulesModel model)
         {
             if (model.RankPointsForTournamentsRules == null || model.RankPointsForTournamentsRules.Count == 0)

@@ -51,6 +51,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult MarkAllUnknownMatchesAs(int id, int outcomeId)
         {
             LeagueRound lr = dbContext.LeagueRounds.Find(id);
@@ -65,6 +66,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ConfirmAllUnconfirmedMatches(int id)
         {
             LeagueRound lr = dbContext.LeagueRounds.Find(id);
@@ -76,6 +78,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DrawNextRound(int id)
         {
             ActualLeagueRound alr = dbContext.ActualLeagueRounds.FirstOrDefault(c => c.LeagueRound.ID == id);
@@ -157,6 +160,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [ActionName("FirstRound")]
         public ActionResult FirstRoundDraw(int code)
         {
@@ -215,6 +219,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditDrawingAddGroup(int id)
         {
             LeagueRound lr = dbContext.LeagueRounds.Find(id);
@@ -230,6 +235,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditDrawingDeleteGroup(int id)
         {
             LeagueGroup lg = dbContext.LeagueGroups.Find(id);
@@ -287,6 +293,15 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
                 });
             }
             return new SelectList(positions, "Value", "Text", selected);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                dbContext.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

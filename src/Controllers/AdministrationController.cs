@@ -13,6 +13,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 {
     public partial class AdministrationController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditDrawingMoveUserDown(int id, int usId)
         {
             LeagueRound lr = dbContext.LeagueRounds.Find(id);
@@ -55,6 +57,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditDrawingAddUser(EditDrawingAddUserModel model)
         {
             LeagueGroup lg = dbContext.LeagueGroups.Find(model.LeagueGroupID);
@@ -102,6 +105,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             return new RedirectResult(Url.Action("EditDrawing", new { id = lg.LeagueRound.ID }) + "#lg-" + lg.ID);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditDrawingDraw(int id)
         {
             LeagueRound lr = dbContext.LeagueRounds.Find(id);

@@ -49,5 +49,14 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
     
             return View(new TournamentResultsModel { Tournament = item, TournamentResults = tResults });
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.dbContext.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -94,6 +94,10 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 			if (Roles.IsUserInRole("Administrator"))
 				return this.RedirectToAction("Index");
 
+			// A vote without text is cast by the form of Index (POST) only.
+			if (!voteOption.HasUserText)
+				return new RedirectResult(this.Url.Action("Index") + "#v-" + voteOption.Voting.ID);
+
 			var vote = this.dbContext.Votes.FirstOrDefault(c => c.SelectedOption.Voting.ID == voteOption.Voting.ID && c.User.ID == user.ID);
 
 			if (vote == null)
@@ -163,6 +167,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 		}
 
 		[HttpPost]
+		[ValidateAntiForgeryToken]
 		public ActionResult Vote(AddVoteModel model)
 		{
 			var now = DateTime.Now;
@@ -294,6 +299,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 			return new RedirectResult(this.Url.Action(@"Index") + "#v-" + voteOption.Voting.ID);
 		}
 		
+		[HttpPost]
+		[ValidateAntiForgeryToken]
 		public ActionResult DeleteVote(int id)
 		{
 			var now = DateTime.Now;
@@ -335,6 +342,16 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 			EventLogger.LogVoteDelete(user.ID, oldVote);
 
 			return new RedirectResult(this.Url.Action(@"Index") + "#v-" + votingID);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				this.readDbContext.Dispose();
+				this.dbContext.Dispose();
+			}
+			base.Dispose(disposing);
 		}
 	}
 }

@@ -48,6 +48,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 resultList.Add(new IDValuePair() { ID = item.ID, Value = item.Outcome });
             }
             List = (resultList);
+            dbContext.Dispose();
         }
 
     }

@@ -26,9 +26,11 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             if (e == null || config == null || !config.Active)
                 return false;
 
-            StandardDbContext dbContext = new StandardDbContext();
-            dbContext.Errors.Add(new Error { DateTime = DateTime.Now, Message = e.ToString() });
-            dbContext.SaveChanges();
+            using (StandardDbContext dbContext = new StandardDbContext())
+            {
+                dbContext.Errors.Add(new Error { DateTime = DateTime.Now, Message = e.ToString() });
+                dbContext.SaveChanges();
+            }
 
             return true;
         }

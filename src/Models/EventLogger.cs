@@ -89,18 +89,20 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
         /// <summary>Zapíše událost a pro každého administrátora záznam, že ji má ke shlédnutí.</summary>
         private static void log(EventType type, int? userId, string message)
         {
-            StandardDbContext dbContext = new StandardDbContext();
-            Event e = new Event { Type = type, DateTime = DateTime.Now, Message = message };
-            if (userId.HasValue)
+            using (StandardDbContext dbContext = new StandardDbContext())
             {
-                e.User = dbContext.Users.Find(userId.Value);
+                Event e = new Event { Type = type, DateTime = DateTime.Now, Message = message };
+                if (userId.HasValue)
+                {
+                    e.User = dbContext.Users.Find(userId.Value);
+                }
+                dbContext.Events.Add(e);
+                foreach (User admin in dbContext.Users.ToList().Where(u => Roles.IsUserInRole(u.Login, "Administrator")))
+                {
+                    dbContext.WatchedEvents.Add(new WatchedEvent { User = admin, Event = e });
+                }
+                dbContext.SaveChanges();
             }
-            dbContext.Events.Add(e);
-            foreach (User admin in dbContext.Users.ToList().Where(u => Roles.IsUserInRole(u.Login, "Administrator")))
-            {
-                dbContext.WatchedEvents.Add(new WatchedEvent { User = admin, Event = e });
-            }
-            dbContext.SaveChanges();
         }
     }
 }

@@ -321,7 +321,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 default:
                     throw new ArgumentException("Unknown CalculateDataStrategy");
             }
-            return false;
+            return true;
         }
 
         private static bool isScratch(UserXUserData<Result> results, User user1, User user2)

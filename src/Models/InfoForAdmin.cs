@@ -11,29 +11,33 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
 	{
 		public static int ActualUnconfirmedEnrolledCount()
 		{
-			StandardDbContext context = new StandardDbContext();
-			context.Configuration.AutoDetectChangesEnabled = false;
-			
-			DateTime now = DateTime.Now;
-			
-			var enrolleds = context.Enrolleds
-				.Where(e => ((e.Enrollment.Visible == true) && (e.Enrollment.StartDate <= now) && (e.Enrollment.EndDate >= now) && (e.Confirmed == false)))
-				.ToList();
-			
-			
-			return enrolleds.Count;
+			using (StandardDbContext context = new StandardDbContext())
+			{
+				context.Configuration.AutoDetectChangesEnabled = false;
+				
+				DateTime now = DateTime.Now;
+				
+				var enrolleds = context.Enrolleds
+					.Where(e => ((e.Enrollment.Visible == true) && (e.Enrollment.StartDate <= now) && (e.Enrollment.EndDate >= now) && (e.Confirmed == false)))
+					.ToList();
+				
+				
+				return enrolleds.Count;
+			}
 		}
 		
 		public static int WatchedEventsCount()
 		{
-			StandardDbContext context = new StandardDbContext();
-			context.Configuration.AutoDetectChangesEnabled = false;
-			
-			int currUsId = WebSecurity.CurrentUserId;
-			
-			var watchedEvents = context.WatchedEvents.Where(we => (we.User.ID == currUsId)).ToList();
-			
-			return watchedEvents.Count;
+			using (StandardDbContext context = new StandardDbContext())
+			{
+				context.Configuration.AutoDetectChangesEnabled = false;
+				
+				int currUsId = WebSecurity.CurrentUserId;
+				
+				var watchedEvents = context.WatchedEvents.Where(we => (we.User.ID == currUsId)).ToList();
+				
+				return watchedEvents.Count;
+			}
 		}
 	}
 }

@@ -17,8 +17,6 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
 
   public class IntegrityErrorLogger
   {
-      static StandardDbContext dbContext = new StandardDbContext();
-
       public static bool LogIntegrityError(string message)
       {
             // Kontrola, jestli zpráva není prázdný string nebo null;
@@ -33,10 +31,14 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             // Nastavení hodnoty Message člena v objektu errorItem na předanou zprávu;
             errorItem.Message = message;
 
-            // Pridani objektu IntegrityError do kolekce objektů IntegrityErrors;
-            dbContext.IntegrityErrors.Add(errorItem);
-            // Uložení změn do databáze;
-            dbContext.SaveChanges();
+            // Vlastní kontext pro každý zápis (kontext nelze sdílet mezi požadavky);
+            using (StandardDbContext dbContext = new StandardDbContext())
+            {
+                // Pridani objektu IntegrityError do kolekce objektů IntegrityErrors;
+                dbContext.IntegrityErrors.Add(errorItem);
+                // Uložení změn do databáze;
+                dbContext.SaveChanges();
+            }
 
             return true;
       }

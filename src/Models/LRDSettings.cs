@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Text;
+using System.Globalization;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using CyteTor.VALROVAN.LORRILIA.Localizations;
@@ -214,7 +215,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                             {
                                 
                                 double value = 0;
-                                if (Double.TryParse(rsplit[1], out value))
+                                if (Double.TryParse(rsplit[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 {
                                     currRules.Add(new WildCardDefendingRule()
                                     {
@@ -262,7 +263,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                             sb.Append(' ');
                         }
                         
-                        sb.Append(String.Format("{0}:{1}", (byte)r.Type, r.Value));
+                        sb.Append(String.Format(CultureInfo.InvariantCulture, "{0}:{1}", (byte)r.Type, r.Value));
                         f2 = false;
                     }
                     f1 = false;

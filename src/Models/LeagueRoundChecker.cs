@@ -38,7 +38,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             Dictionary<Int32, LeagueRound> sequenceLeagueRound =
                 dbContext.LeagueRounds.Where(lr => lr.LeagueSeason.ID == leagueRound.LeagueSeason.ID).ToDictionary(c => c.Sequence);
             // LINQ formula
-            if (leagueRound.Sequence > 1 && sequenceLeagueRound[leagueRound.Sequence - 1].EndDate >= leagueRound.StartDate)
+            if (leagueRound.Sequence > 1 && sequenceLeagueRound.ContainsKey(leagueRound.Sequence - 1) && sequenceLeagueRound[leagueRound.Sequence - 1].EndDate >= leagueRound.StartDate)
             {
                 result.Add(LRCDateErrorType.PreviousRoundEDbiggerOrEqualToSD);
             }
@@ -68,7 +68,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             Dictionary<Int32, LeagueRound> sequenceLeagueRound =
                 dbContext.LeagueRounds.Where(lr => lr.LeagueSeason.ID == leagueRound.LeagueSeason.ID).ToDictionary(c => c.Sequence);
             // LINQ formula
-            if (leagueRound.Sequence > 1 && sequenceLeagueRound[leagueRound.Sequence - 1].EndDate >= leagueRound.StartDate)
+            if (leagueRound.Sequence > 1 && sequenceLeagueRound.ContainsKey(leagueRound.Sequence - 1) && sequenceLeagueRound[leagueRound.Sequence - 1].EndDate >= leagueRound.StartDate)
             {
                 return false;
             }

@@ -106,6 +106,14 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             {
                 lrdSettings.AdvancementRules = new List<int>();
             }
+            if (lrdSettings.SendUpAdvancementPrioritySetting == null)
+            {
+                lrdSettings.SendUpAdvancementPrioritySetting = new AdvancementPrioritySetting();
+            }
+            if (lrdSettings.SendDownAdvancementPrioritySetting == null)
+            {
+                lrdSettings.SendDownAdvancementPrioritySetting = new AdvancementPrioritySetting();
+            }
 
             // assign players to new groups
             List<List<AssignPlayerData>> usersInGroups = drawPlayersForFirstRound(lrdSettings.StdGroupSize, getEnteringPlayers(newRound), getEnteringWildCardPlayers(newRound));
@@ -314,6 +322,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 return -1;
             }
             lrdSettings = settings;
+            oldGroups = null;
             List<LeagueGroup> groups = dbContext.LeagueGroups.Where(g => g.LeagueRound.ID == forRound.ID).OrderBy(g => g.Sequence).ToList();
 
             Int32 lastGroupSeq = 1;
@@ -381,6 +390,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 return -1;
             }
             lrdSettings = settings;
+            oldGroups = null;
 
             if (lrdSettings.GroupPointStrategy == GroupPointStrategy.CopyActualRound)
             {
@@ -1928,6 +1938,10 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 lrdSettings.RankGroupRules = new List<RankGroupRule>();
             }
             oldRound = leagueGroup.LeagueRound;
+            triedGetPrevLrotRank = false;
+            triedGetPrevLRRank = false;
+            prevLRRank = null;
+            prevLrotRank = null;
 
             // evaluate group
             GroupResultsEvaluator gre = new GroupResultsEvaluator(dbContext);

@@ -33,7 +33,10 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             User player = dbContext.Users.Find(model.PlayerId);
             User opponent = dbContext.Users.Find(model.OpponentId);
             LeagueGroup group = dbContext.LeagueGroups.Find(model.GroupID);
-            dbContext.Entry(group).Reference(c => c.LeagueRound).Load();
+            if (group != null)
+            {
+                dbContext.Entry(group).Reference(c => c.LeagueRound).Load();
+            }
             MatchOutcome matchOutcome = dbContext.MatchOutcomes.Find(model.MatchOutcomeId);
 
             if (player == null || opponent == null || group == null || !group.LeagueRound.Drawn ||player.ID == opponent.ID || player.ID != loggedUser.ID)
@@ -524,18 +527,20 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
         public int AddMatches(IEnumerable<Match> matches)
         {
             int i = 0;
+            List<Match> added = new List<Match>();
             foreach (var m in matches)
             {
                 if (m.Group != null && m.User1 != null && m.User2 != null && m.MatchOutcome != null)
                 {
                     i++;
                     dbContext.Matches.Add(m);
+                    added.Add(m);
                 }
             }
             if (i > 0) 
             {
                 dbContext.SaveChanges();
-                EventLogger.LogMatchNew(WebSecurity.CurrentUserId, matches);
+                EventLogger.LogMatchNew(WebSecurity.CurrentUserId, added);
             }
             return i;
         }

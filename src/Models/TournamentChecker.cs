@@ -38,7 +38,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             Dictionary<Int32, Tournament> sequenceTournament =
                 dbContext.Tournaments.Where(t => t.LeagueSeason.ID == tournament.LeagueSeason.ID).ToDictionary(c => c.Sequence);
             // LINQ formula
-            if (tournament.Sequence > 1 && sequenceTournament[tournament.Sequence - 1].EndDate >= tournament.StartDate)
+            if (tournament.Sequence > 1 && sequenceTournament.ContainsKey(tournament.Sequence - 1) && sequenceTournament[tournament.Sequence - 1].EndDate >= tournament.StartDate)
             {
                 result.Add(TCDateErrorType.PreviousTournamentEDbiggerOrEqualToSD);
             }
@@ -68,7 +68,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
             Dictionary<Int32, Tournament> sequenceTournament =
                 dbContext.Tournaments.Where(t => t.LeagueSeason.ID == tournament.LeagueSeason.ID).ToDictionary(c => c.Sequence);
             // LINQ formula
-            if (tournament.Sequence > 1 && sequenceTournament[tournament.Sequence - 1].EndDate >= tournament.StartDate)
+            if (tournament.Sequence > 1 && sequenceTournament.ContainsKey(tournament.Sequence - 1) && sequenceTournament[tournament.Sequence - 1].EndDate >= tournament.StartDate)
             {
                 return false;
             }

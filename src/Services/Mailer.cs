@@ -43,11 +43,13 @@ namespace CyteTor.VALROVAN.LORRILIA.Services
 
             try
             {
-                MailMessage mail = new MailMessage(from, to, subject, body);
-                mail.IsBodyHtml = isBodyHtml;
-                SmtpClient SmtpServer = new SmtpClient();
-                SmtpServer.Send(mail);
-                isSuccessfulSend = true;
+                using (MailMessage mail = new MailMessage(from, to, subject, body))
+                using (SmtpClient SmtpServer = new SmtpClient())
+                {
+                    mail.IsBodyHtml = isBodyHtml;
+                    SmtpServer.Send(mail);
+                    isSuccessfulSend = true;
+                }
             }
             catch (Exception e) { isSuccessfulSend = false; ErrorLogger.LogError(e); }
 
@@ -88,20 +90,22 @@ namespace CyteTor.VALROVAN.LORRILIA.Services
 
             try
             {
-                MailMessage mail = new MailMessage();
-                mail.From = new MailAddress(from);
-                mail.Subject = subject;
-                mail.Body = body;
-                foreach(string maTo in to)
-                    // Přidá příjemce pošty do kolekce příjemců.
-                    // Kontroluje se, jestli jsou mailové adresy neprázdné, protoze ne všichni zadali svoje mailové adresy.
-                    if (!String.IsNullOrEmpty(maTo))
-                        mail.To.Add(maTo);
-                mail.IsBodyHtml = isBodyHtml;
+                using (MailMessage mail = new MailMessage())
+                using (SmtpClient SmtpServer = new SmtpClient())
+                {
+                    mail.From = new MailAddress(from);
+                    mail.Subject = subject;
+                    mail.Body = body;
+                    foreach(string maTo in to)
+                        // Přidá příjemce pošty do kolekce příjemců.
+                        // Kontroluje se, jestli jsou mailové adresy neprázdné, protoze ne všichni zadali svoje mailové adresy.
+                        if (!String.IsNullOrEmpty(maTo))
+                            mail.To.Add(maTo);
+                    mail.IsBodyHtml = isBodyHtml;
 
-                SmtpClient SmtpServer = new SmtpClient();
-                SmtpServer.Send(mail);
-                isSuccessfulSend = true;
+                    SmtpServer.Send(mail);
+                    isSuccessfulSend = true;
+                }
             }
             catch (Exception e) { isSuccessfulSend = false; ErrorLogger.LogError(e); }
 
@@ -142,19 +146,21 @@ namespace CyteTor.VALROVAN.LORRILIA.Services
 
             try
             {
-                MailMessage mail = new MailMessage();
-                mail.From = new MailAddress(from);
-                mail.Subject = subject;
-                mail.Body = body;
-                foreach (string maTo in toBcc)
-                    // Kontroluje se, jestli jsou mailové adresy neprázdné, protoze ne všichni zadali svoje mailové adresy.
-                    if (!String.IsNullOrEmpty(maTo))
-                        mail.Bcc.Add(maTo);
-                mail.IsBodyHtml = isBodyHtml;
+                using (MailMessage mail = new MailMessage())
+                using (SmtpClient SmtpServer = new SmtpClient())
+                {
+                    mail.From = new MailAddress(from);
+                    mail.Subject = subject;
+                    mail.Body = body;
+                    foreach (string maTo in toBcc)
+                        // Kontroluje se, jestli jsou mailové adresy neprázdné, protoze ne všichni zadali svoje mailové adresy.
+                        if (!String.IsNullOrEmpty(maTo))
+                            mail.Bcc.Add(maTo);
+                    mail.IsBodyHtml = isBodyHtml;
 
-                SmtpClient SmtpServer = new SmtpClient();
-                SmtpServer.Send(mail);
-                isSuccessfulSend = true;
+                    SmtpServer.Send(mail);
+                    isSuccessfulSend = true;
+                }
             }
             catch (Exception e) { isSuccessfulSend = false; ErrorLogger.LogError(e); }
 

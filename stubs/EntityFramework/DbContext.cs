@@ -20,7 +20,7 @@ namespace System.Data
 
 namespace System.Data.Entity
 {
-	public class DbContext
+	public class DbContext : IDisposable
 	{
 		class Model
 		{
@@ -67,7 +67,16 @@ namespace System.Data.Entity
 				p.SetValue(this, Activator.CreateInstance(p.PropertyType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { this }, null));
 		}
 
-		public DbEntityEntry<T> Entry<T>(T entity) where T : class => new DbEntityEntry<T>(this, entity);
+		public DbEntityEntry<T> Entry<T>(T entity) where T : class => entity == null ? throw new ArgumentNullException(nameof(entity)) : new DbEntityEntry<T>(this, entity);
+
+		// Forgets what this context read and tracks; the rows stay in the store.
+		public void Dispose()
+		{
+			tracked.Clear();
+			ids.Clear();
+			added.Clear();
+			removed.Clear();
+		}
 
 		static int Id(object e) => (int)e.GetType().GetProperty("ID").GetValue(e);
 

@@ -38,4 +38,16 @@ public class CheckerTests : DbTests
 		Assert.Equal(errors, string.Join(",", checker.CheckDateWithErrors(tournament)));
 		Assert.Equal(errors == "", checker.CheckDate(tournament));
 	}
+
+	[Fact]
+	public void CheckersFindNoErrorWhereThePreviousRoundOrTournamentIsMissing()
+	{
+		LeagueRound round = new LeagueRound { LeagueSeason = Season, Sequence = 2, StartDate = new DateTime(2020, 2, 1), EndDate = new DateTime(2020, 2, 20) };
+		Tournament tournament = new Tournament { LeagueSeason = Season, Sequence = 2, StartDate = round.StartDate, EndDate = round.EndDate };
+
+		Assert.Empty(new LeagueRoundChecker(Db).CheckDateWithErrors(round));
+		Assert.True(new LeagueRoundChecker(Db).CheckDate(round));
+		Assert.Empty(new TournamentChecker(Db).CheckDateWithErrors(tournament));
+		Assert.True(new TournamentChecker(Db).CheckDate(tournament));
+	}
 }

@@ -58,6 +58,15 @@ public class GroupRankingTests : DbTests
 		Assert.Equal("8,5,6,7", Ranking(circle, "0,2"));
 	}
 
+	[Fact]
+	public void GamesRatioPutsAPlayerWithoutGamesBelowPlayersWhoWonSome()
+	{
+		LeagueGroup g = Group(Round(1), 1, 0, 1, 2, 3);
+		Played(g, 2, 3, W21);
+
+		Assert.Equal("2,3,1", Ranking(g, "7"));
+	}
+
 	[Theory]
 	[InlineData("0,12", "3,1,2,4")]
 	[InlineData("0,11", "4,3,1,2")]

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
+using System.Threading.Tasks;
 using CyteTor.VALROVAN.LORRILIA.Models;
 using Xunit;
 
@@ -46,8 +46,7 @@ public class GroupResultsEvaluatorTests : DbTests
 	[Fact]
 	public void GetResultsSkipsAndLogsMatchesThatDoNotFitTheGroup()
 	{
-		StandardDbContext log = (StandardDbContext)typeof(IntegrityErrorLogger).GetField("dbContext", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		int logged = log.IntegrityErrors.Count();
+		int logged = Fresh().IntegrityErrors.Count();
 		Played(g, 1, 1, W20);
 		Played(g, 1, 5, W20);
 		Played(g, 3, 4, W20);
@@ -59,9 +58,13 @@ public class GroupResultsEvaluatorTests : DbTests
 
 		UserXUserData<Result> results = gre.GetResults(g);
 
-		Assert.Equal(6, log.IntegrityErrors.Count() - logged);
+		Assert.Equal(6, Fresh().IntegrityErrors.Count() - logged);
 		Assert.Equal("Confirmed 2:0", State(results, 3, 4));
 		Assert.Equal("Unconfirmed 2:0", State(results, 2, 1));
+
+		// Requests that log at the same time.
+		Parallel.For(0, 40, i => IntegrityErrorLogger.LogIntegrityError("Request " + i));
+		Assert.Equal(46, Fresh().IntegrityErrors.Count() - logged);
 	}
 
 	[Theory]
@@ -83,11 +86,16 @@ public class GroupResultsEvaluatorTests : DbTests
 	}
 
 	[Fact]
-	public void CalculateResultsDataRefusesUnconfirmedResultsWhenCheckingConfirmed()
+	public void CalculateResultsDataWhenCheckingConfirmedRefusesUnconfirmedResultsAndCountsConfirmedOnes()
 	{
 		Claimed(g, 1, 3, W21);
 
 		Assert.Throws<ArgumentException>(() => gre.CalculateResultsData(gre.GetResults(g), CalculateDataStrategy.CheckConfirmed, Mps));
+
+		LeagueGroup pair = Group(Round(2), 1, 0, 5, 6);
+		Played(pair, 5, 6, W21);
+		UsersData<ResultsData> data = gre.CalculateResultsData(gre.GetResults(pair), CalculateDataStrategy.CheckConfirmed, Mps);
+		Assert.Equal(new[] { 2, 1 }, new[] { data[U[5]].Points, data[U[6]].Points });
 	}
 
 	[Fact]

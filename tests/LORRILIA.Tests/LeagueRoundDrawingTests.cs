@@ -93,6 +93,21 @@ public class LeagueRoundDrawingTests : DbTests
 	}
 
 	[Fact]
+	public void DrawFirstRoundTakesUnsetAdvancementPrioritiesAsDefaults()
+	{
+		LeagueRound round = Round(1, false);
+		for (int p = 1; p <= 10; p++)
+			Enter(round, p);
+		LeagueRoundDrawingSettings settings = Settings(5);
+		settings.SendUpAdvancementPrioritySetting = null;
+		settings.SendDownAdvancementPrioritySetting = null;
+
+		Drawer().DrawFirstRound(round, settings);
+
+		Assert.Equal("5,5", Sizes(round));
+	}
+
+	[Fact]
 	public void DrawNewRoundMovesTheLastUpAndTheFirstDownByResults()
 	{
 		LeagueRound old = Round(1), next = Round(2, false);

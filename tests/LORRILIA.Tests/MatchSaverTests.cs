@@ -90,6 +90,7 @@ public class MatchSaverTests : DbTests
 	public void SaveMatchAsUserRefusesOtherPlayersGroupsAndDates()
 	{
 		Assert.False(SaveAs(1, 4, W20));
+		Assert.False(saver.SaveMatchAsUser(new EnterMatchOutcomeModel { PlayerId = U[1].ID, OpponentId = U[2].ID, GroupID = 999, MatchOutcomeId = W20.ID }));
 		SignIn("p3");
 		Assert.False(saver.SaveMatchAsUser(new EnterMatchOutcomeModel { PlayerId = U[1].ID, OpponentId = U[2].ID, GroupID = g.ID, MatchOutcomeId = W20.ID }));
 		round.EndDate = DateTime.Now.AddHours(-1);

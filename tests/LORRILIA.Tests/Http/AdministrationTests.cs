@@ -20,7 +20,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		{
 			SignIn("admin", "admin123");
 			Assert.Contains("/Administration/AddDefaultLRDSettings/1", Page(Get("/Administration/LSRT")));
-			Assert.Equal("/Administration", Target(Get("/Administration/AddDefaultLRDSettings/1")));
+			Assert.Equal("/Administration", Target(Post("/Administration/AddDefaultLRDSettings/1")));
 			JToken settings = Row("LRDSettings", (int)Row("LeagueSeasons", 1)["LRDSettings"]);
 			Assert.Equal(5, (int)settings["StdGroupSize"]);
 			Assert.Equal(1, (int)settings["MpsStrategyMps"]);
@@ -30,7 +30,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		public void EditDrawingMoveUserDownMovesToTheNextGroup()
 		{
 			DrawFirstRound();
-			Assert.Equal("/Administration/EditDrawing/1#lg-2", Target(Get("/Administration/EditDrawingMoveUserDown/1?usId=2")));
+			Assert.Equal("/Administration/EditDrawing/1#lg-2", Target(Post("/Administration/EditDrawingMoveUserDown/1?usId=2")));
 			Assert.Equal(2, (int)Data()["UsersInGroups"].Single(u => (int)u["User"] == 2)["Group"]);
 		}
 
@@ -38,6 +38,9 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		public void EditDrawingAddUserAddsToTheGroup()
 		{
 			DrawFirstRound();
+			PostFromElsewhere("/Administration/EditDrawingAddUser", "LeagueGroupID", "2", "UserID", "11");
+			Assert.DoesNotContain(Data()["UsersInGroups"], u => (int)u["User"] == 11);
+
 			Assert.Equal("/Administration/EditDrawing/1#lg-2", Target(Post("/Administration/EditDrawingAddUser", "LeagueGroupID", "2", "UserID", "11")));
 			Assert.Equal(2, (int)Data()["UsersInGroups"].Single(u => (int)u["User"] == 11)["Group"]);
 			Assert.Contains("/Administration/EditDrawingMoveUserDown/1?usId=11", Page(Get("/Administration/EditDrawing/1")));
@@ -48,7 +51,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		{
 			DrawFirstRound();
 			Assert.Contains("/Administration/EditDrawingDraw/1", Page(Get("/Administration/EditDrawing/1")));
-			Assert.Equal("/Administration", Target(Get("/Administration/EditDrawingDraw/1")));
+			Assert.Equal("/Administration", Target(Post("/Administration/EditDrawingDraw/1")));
 			Assert.True((bool)Row("LeagueRounds", 1)["Drawn"]);
 			Assert.Equal(1, (int)Data()["ActualLeagueRounds"].Single()["LeagueRound"]);
 			InOrder(Page(Get("/Administration")), string.Format(LocStrRes.AdministrationRoundFormat, 1), string.Format(LocStrRes.AdministrationGroupFormat, 2));
@@ -78,7 +81,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 			Assert.Equal(1, (int)Data()["ActualLeagueRounds"].Single()["LeagueRound"]);
 
 			Assert.Equal("/Administration/EditDrawing/2", Target(Post("/Administration/DrawNextRound/1")));
-			Assert.Equal("/Administration", Target(Get("/Administration/EditDrawingDraw/2")));
+			Assert.Equal("/Administration", Target(Post("/Administration/EditDrawingDraw/2")));
 			Assert.Equal(played, MatchesOfRound(2));
 		}
 

@@ -60,7 +60,11 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		[Fact]
 		public void EnrolledDeleteRemovesTheEntry()
 		{
-			Assert.Equal(Manage, Target(Get("/Administration/EnrolledDelete/4")));
+			Get("/Administration/EnrolledDelete/4");
+			PostFromElsewhere("/Administration/EnrolledDelete/4");
+			Assert.NotNull(Row("Enrolleds", 4));
+
+			Assert.Equal(Manage, Target(Post("/Administration/EnrolledDelete/4")));
 			Assert.Null(Row("Enrolleds", 4));
 			Assert.Equal(4, Data()["Enrolleds"].Count());
 		}
@@ -68,7 +72,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		[Fact]
 		public void EnrolledConfirmConfirmsOnlyThatEntry()
 		{
-			Assert.Equal(Manage, Target(Get("/Administration/EnrolledConfirm/3")));
+			Assert.Equal(Manage, Target(Post("/Administration/EnrolledConfirm/3")));
 			Assert.True((bool)Row("Enrolleds", 3)["Confirmed"]);
 			Assert.False((bool)Row("Enrolleds", 4)["Confirmed"]);
 		}
@@ -76,7 +80,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		[Fact]
 		public void EnrolledConfirmAllUnconfirmedConfirmsTheWholeEnrollment()
 		{
-			Assert.Equal(Manage, Target(Get("/Administration/EnrolledConfirmAllUnconfirmed/1")));
+			Assert.Equal(Manage, Target(Post("/Administration/EnrolledConfirmAllUnconfirmed/1")));
 			Assert.All(Data()["Enrolleds"], e => Assert.True((bool)e["Confirmed"]));
 		}
 	}

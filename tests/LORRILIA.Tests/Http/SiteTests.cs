@@ -53,6 +53,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 	[Collection("Site")]
 	public abstract class SiteTests
 	{
+		protected const string Token = "__RequestVerificationToken";
 		static readonly string DataFile = Path.Combine(Site.WebRoot, "App_Data", "Lorrilia.json");
 		readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
 		{
@@ -79,8 +80,14 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 			return http.GetAsync(url).Result;
 		}
 
-		/// <summary>Posts the fields given as name, value, name, value…</summary>
+		/// <summary>Posts the fields given as name, value, name, value… with the anti-forgery token that the site's forms carry, unless they have one.</summary>
 		protected HttpResponseMessage Post(string url, params string[] fields)
+		{
+			return PostFromElsewhere(url, fields.Contains(Token) ? fields : Form(Page(Get("/")), fields));
+		}
+
+		/// <summary>Posts the fields alone, as another site's page would, with this browser's cookies.</summary>
+		protected HttpResponseMessage PostFromElsewhere(string url, params string[] fields)
 		{
 			var form = new List<KeyValuePair<string, string>>();
 			for (int i = 0; i < fields.Length; i += 2)
@@ -102,11 +109,11 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 			return response.Headers.Location.OriginalString;
 		}
 
-		/// <summary>The page's hidden fields followed by the given ones, as a browser submits its form.</summary>
+		/// <summary>The page's hidden fields (the first of each name) followed by the given ones, as a browser submits its form.</summary>
 		protected static string[] Form(string page, params string[] fields)
 		{
 			return Regex.Matches(page, "<input [^>]*name=\"([^\"]*)\" type=\"hidden\" value=\"([^\"]*)\"").Cast<Match>()
-				.SelectMany(m => new[] { m.Groups[1].Value, m.Groups[2].Value }).Concat(fields).ToArray();
+				.GroupBy(m => m.Groups[1].Value).SelectMany(g => new[] { g.Key, g.First().Groups[2].Value }).Concat(fields).ToArray();
 		}
 
 		protected static void InOrder(string page, params string[] texts)
@@ -127,7 +134,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		{
 			SignIn("admin", "admin123");
 			Assert.Contains("/Administration/FirstRound?code=1", Page(Get("/Administration/LSRT")));
-			Assert.Equal("/Administration/FirstRound?code=1", Target(Get("/Administration/AddDefaultLRDSettings/1?ret=2")));
+			Assert.Equal("/Administration/FirstRound?code=1", Target(Post("/Administration/AddDefaultLRDSettings/1?ret=2")));
 			Assert.Contains("<form action=\"/Administration/FirstRound?code=1\" method=\"post\">", Page(Get("/Administration/FirstRound?code=1")));
 			Assert.Equal("/Administration/EditDrawing/1", Target(Post("/Administration/FirstRound?code=1")));
 		}
@@ -135,7 +142,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		/// <summary>Confirms the drawing of the round, then marks all its matches "Not played" from Administration Index.</summary>
 		protected void ConfirmAndPlay(int round)
 		{
-			Assert.Equal("/Administration", Target(Get("/Administration/EditDrawingDraw/" + round)));
+			Assert.Equal("/Administration", Target(Post("/Administration/EditDrawingDraw/" + round)));
 			Assert.Contains("<option value=\"5\">Not played</option>", Page(Get("/Administration")));
 			Assert.Equal("/Administration", Target(Post("/Administration/MarkAllUnknownMatchesAs/" + round, "outcomeId", "5")));
 		}

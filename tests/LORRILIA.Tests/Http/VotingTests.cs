@@ -41,7 +41,11 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		public void VoteForAnotherOptionChangesTheVote()
 		{
 			SignIn("novak");
-			Assert.Equal("/Voting#v-1", Target(Get("/Voting/Vote/2")));
+			Get("/Voting/Vote/2");
+			PostFromElsewhere("/Voting/Vote", "VoteOptionID", "2");
+			Assert.Equal(1, (int)Data()["Votes"].Single()["SelectedOption"]);
+
+			Assert.Equal("/Voting#v-1", Target(Post("/Voting/Vote", "VoteOptionID", "2")));
 			var vote = Data()["Votes"].Single();
 			Assert.Equal(1, (int)vote["ID"]);
 			Assert.Equal(2, (int)vote["SelectedOption"]);
@@ -51,7 +55,11 @@ namespace CyteTor.VALROVAN.LORRILIA.Tests.Http
 		public void DeleteVoteRemovesTheVote()
 		{
 			SignIn("novak");
-			Assert.Equal("/Voting#v-1", Target(Get("/Voting/DeleteVote/1")));
+			Get("/Voting/DeleteVote/1");
+			PostFromElsewhere("/Voting/DeleteVote/1");
+			Assert.Single(Data()["Votes"]);
+
+			Assert.Equal("/Voting#v-1", Target(Post("/Voting/DeleteVote/1")));
 			Assert.Empty(Data()["Votes"]);
 		}
 	}
