@@ -262,43 +262,43 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             model.RankPointsForLeagueRules = ls.RankPointsForLeagueRules;
             model.RankPointsForTournamentsRules = ls.RankPointsForTournamentsRules;
 
-            var ard = new List<SelectListItem>();
+            var ruleTypes = new List<SelectListItem>();
 
             foreach (LeagueRankPointsRuleType r in Enum.GetValues(typeof(LeagueRankPointsRuleType)))
             {
-                ard.Add(new SelectListItem() {
+                ruleTypes.Add(new SelectListItem() {
                     Text = LeagueRankPointsRuleTools.GetLocalizedName(r),
                     Value = ((byte)r).ToString()
                 });
             }
 
-            model.RplAddSel = new SelectList(ard, "Value", "Text");
+            model.RplAddSel = new SelectList(ruleTypes, "Value", "Text");
             model.RplAddValue = LeagueRankPointsRuleTools.GetDefaultValue(LeagueRankPointsRuleType.UseLastOnly);
 
             int rplcount = (model.RankPointsForLeagueRules != null) ? model.RankPointsForLeagueRules.Count : 0;
 
-            var bpq = new List<SelectListItem>();
+            var rplPositions = new List<SelectListItem>();
 
             for (int i = 0; i <= rplcount; i++)
             {
-                bpq.Add(new SelectListItem() {
+                rplPositions.Add(new SelectListItem() {
                     Text = (i + 1).ToString(),
                     Value = i.ToString()
                 });
             }
 
             model.RplAddAt = rplcount;
-            model.RplAddAtSel = new SelectList(bpq, "Value", "Text", model.RplAddAt);
+            model.RplAddAtSel = new SelectList(rplPositions, "Value", "Text", model.RplAddAt);
 
-            model.RptAddSel = new SelectList(ard, "Value", "Text");
+            model.RptAddSel = new SelectList(ruleTypes, "Value", "Text");
             model.RptAddValue = LeagueRankPointsRuleTools.GetDefaultValue(LeagueRankPointsRuleType.UseLastOnly);
 
             int rptcount = (model.RankPointsForTournamentsRules != null) ? model.RankPointsForTournamentsRules.Count : 0;
 
-            var brs = new List<SelectListItem>();
+            var rptPositions = new List<SelectListItem>();
             for (int i = 0; i <= rptcount; i++)
             {
-                brs.Add(new SelectListItem()
+                rptPositions.Add(new SelectListItem()
                 {
                     Text = (i + 1).ToString(),
                     Value = i.ToString()
@@ -306,7 +306,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             }
 
             model.RptAddAt = rptcount;
-            model.RptAddAtSel = new SelectList(brs, "Value", "Text", model.RptAddAt);
+            model.RptAddAtSel = new SelectList(rptPositions, "Value", "Text", model.RptAddAt);
 
             return View(model);
         }

@@ -265,18 +265,18 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
         private void fillSelLists(EditRankRulesModel model)
         {
-            var ard = new List<SelectListItem>();
+            var ruleTypes = new List<SelectListItem>();
 
             foreach (LeagueRankPointsRuleType r in Enum.GetValues(typeof(LeagueRankPointsRuleType)))
             {
-                ard.Add(new SelectListItem() {
+                ruleTypes.Add(new SelectListItem() {
                     Text = LeagueRankPointsRuleTools.GetLocalizedName(r),
                     Value = ((byte)r).ToString()
                 });
             }
 
-            model.RplAddSel = new SelectList(ard, "Value", "Text", model.RplAdd);
-            model.RptAddSel = new SelectList(ard, "Value", "Text", model.RptAdd);
+            model.RplAddSel = new SelectList(ruleTypes, "Value", "Text", model.RplAdd);
+            model.RptAddSel = new SelectList(ruleTypes, "Value", "Text", model.RptAdd);
             model.RplAddAtSel = positionsSelList(model.RankPointsForLeagueRules, model.RplAddAt);
             model.RptAddAtSel = positionsSelList(model.RankPointsForTournamentsRules, model.RptAddAt);
         }

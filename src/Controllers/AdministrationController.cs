@@ -41,15 +41,15 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             dbContext.Entry(uig).Reference(c => c.User).Load();
             dbContext.Entry(uig).Reference(c => c.Group).Load();
 
-            LeagueGroup qg = dbContext.LeagueGroups.FirstOrDefault(c => c.LeagueRound.ID == lr.ID && c.Sequence == uig.Group.Sequence + 1);
+            LeagueGroup nextGroup = dbContext.LeagueGroups.FirstOrDefault(c => c.LeagueRound.ID == lr.ID && c.Sequence == uig.Group.Sequence + 1);
             int resultGroupId = uig.Group.ID;
-            if (qg != null)
+            if (nextGroup != null)
             {
-                resultGroupId = qg.ID;
-                dbContext.Entry(qg).Reference(c => c.LeagueRound).Load();
-                dbContext.Entry(qg).Reference(c => c.MatchPointsSystem).Load();
+                resultGroupId = nextGroup.ID;
+                dbContext.Entry(nextGroup).Reference(c => c.LeagueRound).Load();
+                dbContext.Entry(nextGroup).Reference(c => c.MatchPointsSystem).Load();
 
-                uig.Group = qg;
+                uig.Group = nextGroup;
                 dbContext.SaveChanges();
             }
 
@@ -78,8 +78,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
                 }
             }
             
-            User pz = dbContext.Users.Find(model.UserID);
-            if (pz == null)
+            User user = dbContext.Users.Find(model.UserID);
+            if (user == null)
             {
                 return new RedirectResult(Url.Action("EditDrawing", new { id = lg.LeagueRound.ID }) + "#lg-" + lg.ID);
             }
@@ -97,7 +97,7 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             }
 
             UserInGroup uigNew = new UserInGroup();
-            uigNew.User = pz;
+            uigNew.User = user;
             uigNew.Group = lg;
             dbContext.UsersInGroups.Add(uigNew);
 
@@ -121,26 +121,24 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
 
             if (lr.Sequence != 1)
             {
-                var prevAlr1 = dbContext.ActualLeagueRounds.FirstOrDefault(c => c.LeagueRound.ID == lr.ID);
-                if (prevAlr1 == null)
+                prevAlr = dbContext.ActualLeagueRounds.FirstOrDefault(c => c.LeagueRound.ID == lr.ID);
+                if (prevAlr == null)
                 {
                     return RedirectToAction("LSRT");
                 }
 
-                dbContext.Entry(prevAlr1).Reference(c => c.LeagueRound).Load();
-                prevAlr = prevAlr1;
+                dbContext.Entry(prevAlr).Reference(c => c.LeagueRound).Load();
             }
             else
             {
-                var prevAlr1 = dbContext.ActualLeagueRounds.FirstOrDefault(c => c.LeagueRound.LeagueSeason.ID == lr.LeagueSeason.ID);
-                if (prevAlr1 != null)
+                prevAlr = dbContext.ActualLeagueRounds.FirstOrDefault(c => c.LeagueRound.LeagueSeason.ID == lr.LeagueSeason.ID);
+                if (prevAlr != null)
                 {
-                    dbContext.Entry(prevAlr1).Reference(c => c.LeagueRound).Load();
-                    if (prevAlr1.LeagueRound.ID != lr.ID)
+                    dbContext.Entry(prevAlr).Reference(c => c.LeagueRound).Load();
+                    if (prevAlr.LeagueRound.ID != lr.ID)
                     {
                         return RedirectToAction("LSRT");
                     }
-                    prevAlr = prevAlr1;
                 }
             }
 
@@ -153,8 +151,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             {
                 dbContext.Entry(lg).Reference(c => c.LeagueRound).Load();
                 dbContext.Entry(lg).Reference(c => c.MatchPointsSystem).Load();
-                var pzs = dbContext.UsersInGroups.Where(u => u.Group.ID == lg.ID).Select(u => u.User).ToList();
-                if (pzs.Count < 2)
+                var usersInGroup = dbContext.UsersInGroups.Where(u => u.Group.ID == lg.ID).Select(u => u.User).ToList();
+                if (usersInGroup.Count < 2)
                 {
                     return RedirectToAction("EditDrawing", new { id = lr.ID });
                 }
@@ -170,58 +168,58 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             lr.Drawn = true;
             dbContext.SaveChanges();
 
-            Dictionary<int, User> pzList = new Dictionary<int, User>();
-            Dictionary<int, User> tzList = new Dictionary<int, User>();
-            var pzlst = dbContext.UsersInGroups
+            Dictionary<int, User> roundUsers = new Dictionary<int, User>();
+            Dictionary<int, User> previousRoundUsers = new Dictionary<int, User>();
+            var usersInRound = dbContext.UsersInGroups
                 .Where(u => u.Group.LeagueRound.ID == lr.ID)
                 .OrderBy(u => u.User.Surname).ThenBy(u => u.User.Name)
                 .Select(u => u.User);
-            foreach (User ptzen in pzlst)
+            foreach (User user in usersInRound)
             {
-                pzList.Add(ptzen.ID, ptzen);
+                roundUsers.Add(user.ID, user);
             }
 
             LeagueRound previousLeagueRound = dbContext.LeagueRounds.FirstOrDefault(c => c.LeagueSeason.ID == lr.LeagueSeason.ID && c.Sequence == lr.Sequence - 1);
             if (previousLeagueRound != null)
             {
-                var tzlst = dbContext.UsersInGroups
+                var usersInPreviousRound = dbContext.UsersInGroups
                     .Where(u => u.Group.LeagueRound.ID == previousLeagueRound.ID)
                     .OrderBy(u => u.User.Surname).ThenBy(u => u.User.Name)
                     .Select(u => u.User);
-                foreach (User ptzen in tzlst)
+                foreach (User user in usersInPreviousRound)
                 {
-                    tzList.Add(ptzen.ID, ptzen);
+                    previousRoundUsers.Add(user.ID, user);
                 }
             }
 
             // Check which users need to have their AccountActive property set to false, and check
             // which users need to have their AccountActive property set to true.
-            foreach (var novaekv in pzList)
+            foreach (var roundUser in roundUsers)
             {
-                if (!tzList.ContainsKey(novaekv.Key))
+                if (!previousRoundUsers.ContainsKey(roundUser.Key))
                 {
-                    if (!novaekv.Value.AccountActive)
+                    if (!roundUser.Value.AccountActive)
                     {
-                        novaekv.Value.AccountActive = true;
-                        EventLogger.LogAccountActiveStateAppLrd(novaekv.Value, lr);
+                        roundUser.Value.AccountActive = true;
+                        EventLogger.LogAccountActiveStateAppLrd(roundUser.Value, lr);
                     }
                 }
             }
 
-            foreach (var senaekv in tzList)
+            foreach (var previousRoundUser in previousRoundUsers)
             {
-                if (!pzList.ContainsKey(senaekv.Key))
+                if (!roundUsers.ContainsKey(previousRoundUser.Key))
                 {
-                    if (senaekv.Value.AccountActive)
+                    if (previousRoundUser.Value.AccountActive)
                     {
-                        var depzs = dbContext.ActualLeagueRounds
+                        var otherActualRounds = dbContext.ActualLeagueRounds
                             .Where(alr2 => alr2.LeagueRound.ID != lr.ID)
                             .Join(dbContext.UsersInGroups, alr2 => alr2.LeagueRound.ID, uig => uig.Group.LeagueRound.ID, (alr2, uig) => new { alr2, uig })
-                            .Where(h => h.uig.User.ID == senaekv.Key).Select(h => h.alr2.LeagueRound);
-                        if (depzs.Count() == 0)
+                            .Where(h => h.uig.User.ID == previousRoundUser.Key).Select(h => h.alr2.LeagueRound);
+                        if (otherActualRounds.Count() == 0)
                         {
-                            senaekv.Value.AccountActive = false;
-                            EventLogger.LogAccountActiveStateAppLrd(senaekv.Value, lr);
+                            previousRoundUser.Value.AccountActive = false;
+                            EventLogger.LogAccountActiveStateAppLrd(previousRoundUser.Value, lr);
                         }
                     }
                 }
@@ -250,15 +248,15 @@ namespace CyteTor.VALROVAN.LORRILIA.Controllers
             viewModel.LeagueRoundToRevert = alr.LeagueRound;
             viewModel.SaveMatches = true;
 
-            Match saisiiKsLo = dbContext.Matches.FirstOrDefault(c => c.Group.LeagueRound.ID == alr.LeagueRound.ID);
-            if (saisiiKsLo != null)
+            Match match = dbContext.Matches.FirstOrDefault(c => c.Group.LeagueRound.ID == alr.LeagueRound.ID);
+            if (match != null)
             {
                 viewModel.HasMatchesToSave = true;
             }
             else
             {
-                UnconfirmedMatch saisiiNknMa = dbContext.UnconfirmedMatches.FirstOrDefault(c => c.Group.LeagueRound.ID == alr.LeagueRound.ID);
-                if (saisiiNknMa != null)
+                UnconfirmedMatch unconfirmedMatch = dbContext.UnconfirmedMatches.FirstOrDefault(c => c.Group.LeagueRound.ID == alr.LeagueRound.ID);
+                if (unconfirmedMatch != null)
                 {
                     viewModel.HasMatchesToSave = true;
                 }

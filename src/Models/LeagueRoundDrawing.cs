@@ -149,34 +149,34 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 dbContext.Entry(item).Reference(d => d.MatchOutcome).Load();
                 dbContext.Entry(item.MatchOutcome).Reference(d => d.MatchSystem).Load();
 
-                UserInGroup test1 = dbContext.UsersInGroups.Where(d => d.Group.LeagueRound.ID == forRound.ID
+                UserInGroup uig1 = dbContext.UsersInGroups.Where(d => d.Group.LeagueRound.ID == forRound.ID
                     && d.User.ID == item.User1.ID).FirstOrDefault();
-                if (test1 == null)
+                if (uig1 == null)
                 {
                     continue;
                 }
-                UserInGroup test2 = dbContext.UsersInGroups.Where(d => d.Group.LeagueRound.ID == forRound.ID
+                UserInGroup uig2 = dbContext.UsersInGroups.Where(d => d.Group.LeagueRound.ID == forRound.ID
                     && d.User.ID == item.User2.ID).FirstOrDefault();
-                if (test2 == null)
+                if (uig2 == null)
                 {
                     continue;
                 }
-                dbContext.Entry(test1).Reference(d => d.Group).Load();
-                dbContext.Entry(test2).Reference(d => d.Group).Load();
+                dbContext.Entry(uig1).Reference(d => d.Group).Load();
+                dbContext.Entry(uig2).Reference(d => d.Group).Load();
 
-                if (test1.Group.ID != test2.Group.ID)
+                if (uig1.Group.ID != uig2.Group.ID)
                 {
                     continue;
                 }
-                dbContext.Entry(test1.Group).Reference(d => d.MatchPointsSystem).Load();
-                dbContext.Entry(test1.Group.MatchPointsSystem).Reference(d => d.MatchSystem).Load();
-                if (item.MatchOutcome.MatchSystem.ID != test1.Group.MatchPointsSystem.MatchSystem.ID)
+                dbContext.Entry(uig1.Group).Reference(d => d.MatchPointsSystem).Load();
+                dbContext.Entry(uig1.Group.MatchPointsSystem).Reference(d => d.MatchSystem).Load();
+                if (item.MatchOutcome.MatchSystem.ID != uig1.Group.MatchPointsSystem.MatchSystem.ID)
                 {
                     continue;
                 }
 
                 Match mt = dbContext.Matches.Where(c =>
-                    (c.Group.ID == test1.Group.ID) &&
+                    (c.Group.ID == uig1.Group.ID) &&
                     (
                         (c.User1.ID == item.User1.ID && c.User2.ID == item.User2.ID) ||
                         (c.User1.ID == item.User1.ID && c.User2.ID == item.User2.ID) ||
@@ -185,13 +185,13 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
 
                 if (mt == null)
                 {
-                    dbContext.Entry(test1.Group).Reference(d => d.LeagueRound).Load();
+                    dbContext.Entry(uig1.Group).Reference(d => d.LeagueRound).Load();
                     Match mm = new Match()
                     {
                         User1 = item.User1,
                         User2 = item.User2,
                         MatchOutcome = item.MatchOutcome,
-                        Group = test1.Group
+                        Group = uig1.Group
                     };
                     confirmedMatches.Add(mm);
                 }
@@ -204,50 +204,50 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
                 dbContext.Entry(item).Reference(d => d.MatchOutcome).Load();
                 dbContext.Entry(item.MatchOutcome).Reference(d => d.MatchSystem).Load();
 
-                UserInGroup test1 = dbContext.UsersInGroups.Where(d => 
+                UserInGroup uig1 = dbContext.UsersInGroups.Where(d => 
                     d.Group.LeagueRound.ID == forRound.ID && 
                     d.User.ID == item.User1.ID).FirstOrDefault();
 
-                if (test1 == null)
+                if (uig1 == null)
                 {
                     continue;
                 }
-                UserInGroup test2 = dbContext.UsersInGroups.Where(d =>
+                UserInGroup uig2 = dbContext.UsersInGroups.Where(d =>
                     d.Group.LeagueRound.ID == forRound.ID && 
                     d.User.ID == item.User2.ID).FirstOrDefault();
                 
-                if (test2 == null)
+                if (uig2 == null)
                 {
                     continue;
                 }
-                dbContext.Entry(test1).Reference(d => d.Group).Load();                
-                dbContext.Entry(test2).Reference(d => d.Group).Load();                
+                dbContext.Entry(uig1).Reference(d => d.Group).Load();                
+                dbContext.Entry(uig2).Reference(d => d.Group).Load();                
                 
-                if (test1.Group.ID != test2.Group.ID)
+                if (uig1.Group.ID != uig2.Group.ID)
                 {
                     continue;
                 }
 
-                dbContext.Entry(test1.Group).Reference(d => d.MatchPointsSystem).Load();
-                dbContext.Entry(test1.Group.MatchPointsSystem).Reference(d => d.MatchSystem).Load();
-                if (item.MatchOutcome.MatchSystem.ID != test1.Group.MatchPointsSystem.MatchSystem.ID)
+                dbContext.Entry(uig1.Group).Reference(d => d.MatchPointsSystem).Load();
+                dbContext.Entry(uig1.Group.MatchPointsSystem).Reference(d => d.MatchSystem).Load();
+                if (item.MatchOutcome.MatchSystem.ID != uig1.Group.MatchPointsSystem.MatchSystem.ID)
                 {
                     continue;
                 }
                 UnconfirmedMatch um = dbContext.UnconfirmedMatches.Where(c =>
-                        c.Group.ID == test1.Group.ID &&
+                        c.Group.ID == uig1.Group.ID &&
                         ((c.Player.ID == item.User1.ID && c.Opponent.ID == item.User2.ID) ||
                         (c.Player.ID == item.User2.ID && c.Opponent.ID == item.User1.ID))
                     ).FirstOrDefault();
                 if (um == null)
                 {
-                    dbContext.Entry(test1.Group).Reference(d => d.LeagueRound).Load();
+                    dbContext.Entry(uig1.Group).Reference(d => d.LeagueRound).Load();
                     um = new UnconfirmedMatch()
                     {
                         Player = item.User1,
                         Opponent = item.User2,
                         MatchOutcome = item.MatchOutcome,
-                        Group = test1.Group
+                        Group = uig1.Group
                     };
                     unconfirmedMatches.Add(um);
                 }

@@ -15,8 +15,8 @@ namespace CyteTor.VALROVAN.LORRILIA.Models
 		public int Compare(User user1, User user2)
 		{
 
-			double resOfU1 = resultsData[user1].WonGames == 0 ? 0 : (double)resultsData[user1].WonGames / (double)resultsData[user1].LostGames;
-			double resOfU2 = resultsData[user2].WonGames == 0 ? 0 : (double)resultsData[user2].WonGames / (double)resultsData[user2].LostGames;
+			double resOfU1 = resultsData[user1].WonGames == 0 ? 0 : (double)resultsData[user1].WonGames / resultsData[user1].LostGames;
+			double resOfU2 = resultsData[user2].WonGames == 0 ? 0 : (double)resultsData[user2].WonGames / resultsData[user2].LostGames;
 			
 			if(resOfU1 > resOfU2)
 			{
